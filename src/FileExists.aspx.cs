@@ -1,0 +1,72 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using System.Collections;
+using ZalsaRenTRO.DRALATRACommon;
+using ZalsaRenTRO.RasMgr;
+using ZalsaRenTRO.SelriFen;
+
+
+namespace SelriFen
+{
+	public class FileExists : DRALATRAPage
+	{
+		protected void Page_Load(object sender, System.EventArgs e)
+		{
+  			ExpirePageImmediately();
+
+			if( Request.HttpMethod == "POST" )
+			{
+				Hashtable hashtable = ParseXML();
+				bool bContinue = true;
+				string strMissingXMLTags = "";
+
+				string strSessionID = GetHashtableString( hashtable, "SessionID", out bContinue );
+				if( !bContinue ) strMissingXMLTags = "SessionID";
+
+				string strFileName = GetHashtableString( hashtable, "File", out bContinue );
+				if( !bContinue ) strMissingXMLTags = " FileName";
+
+				string strFileType = GetHashtableString( hashtable, "File Attributes Type", out bContinue );
+				if( !bContinue ) strMissingXMLTags += " FileType";
+
+				// if they have all the required xml tags then go on
+				if ( strMissingXMLTags == "" ) 
+				{
+					try 
+					{
+						bool bResult;
+						Global.RasMgr.FileExists(strSessionID, strFileName, strFileType, out bResult );
+						Response.Write( string.Format("<FileExistsOK>{0}</FileExistsOK>", bResult.ToString() ));
+					
+					} 
+					catch (System.Runtime.InteropServices.COMException ex)
+					{
+						int iHrValue = ex.ErrorCode & 0xFFFF;
+						ResponseError( iHrValue.ToString(), ex.Message );
+					}
+					catch (System.ArgumentException ex)
+					{
+						ResponseError( m_kstrArgumentException, ex.Message );
+					}
+					catch (System.Exception ex)
+					{
+						SendErrorResponse( ex.Message );
+					}
+				}
+				else
+				{
+					strMissingXMLTags = strMissingXMLTags.Insert( 0, "Invalid Parameters: " );
+					ResponseError( "1600", strMissingXMLTags );
+				}
+			}
+			else
+			{
+
+				ReportNotPostedToTheClient();
+			}
+		}
+	}
+}
