@@ -85,7 +85,7 @@ namespace SelriFen
                 //  throughout the lifetime of this application.  We create and use it throughout
                 //  the life of the application and don't wish to incur the overhead of 
                 //  re-creating it.
-                m_koRasMgr = (DRALATRAMgr) Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("E7403D23-5355-4AB0-A2D7-DB81014CD81F")));
+                m_koRasMgr = new DRALATRAMgr();
 
                 m_koRasMgr.SetRASConfigEx(strRASRepositoryLocation,
                                            strRASRepositoryDBName,
@@ -125,6 +125,8 @@ namespace SelriFen
 
             // First we need to get the file monitor object
             System.Reflection.PropertyInfo fcmInfo = typeof(System.Web.HttpRuntime).GetProperty("FileChangesMonitor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
+            if(fcmInfo == null)
+                return;
             object oFCM = fcmInfo.GetValue(null, null);
 
 
