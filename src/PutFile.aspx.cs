@@ -51,7 +51,7 @@ namespace SelriFen
                 if(kstrMsg == "")
                 {
                     if(bGZip)
-                        Request.Filter = new Ionic.Zlib.GZipStream(Request.Filter, Ionic.Zlib.CompressionMode.Compress);
+                        Request.Filter = new Ionic.Zlib.GZipStream(Request.Filter, Ionic.Zlib.CompressionMode.Decompress);
 
                     IStreamWrapper koWrapper = null;
                     try

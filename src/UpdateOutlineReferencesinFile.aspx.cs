@@ -33,9 +33,6 @@ namespace SelriFen
 				//
                 string sID = GetHashtableString(hashtable, "ID" , out bResult);
                 if (!bResult) strError = " ID";
-                // The numeric tags are parsed as soon as they are read and outside the try block.
-                // A missing or non-numeric value throws here, before the strError check.
-                int nID = Int32.Parse(sID);
 				string title = GetHashtableString(hashtable, "title", out bResult);
                 if (!bResult) strError = " title";
                 string natGuid = GetHashtableString(hashtable, "GUID", out bResult);
@@ -46,23 +43,23 @@ namespace SelriFen
                 if (!bResult) strError = " newReferenceGuid";
                 string seOldReferenceType = GetHashtableString(hashtable, "eOldReferenceType", out bResult);
                 if (!bResult) strError = " eOldReferenceType";
-                int nOldReferenceType = Int32.Parse(seOldReferenceType);
                 string seNewReferenceType = GetHashtableString(hashtable, "eNewReferenceType", out bResult);
                 if (!bResult) strError = " eNewReferenceType";
-                int nNewReferenceType = Int32.Parse(seNewReferenceType);
 
 				if (strError == "")
 				{
 				    try
 				    {
+                    // The numeric tags are parsed once every tag has been found.
+                    int nID = Int32.Parse(sID);
+                    int nOldReferenceType = Int32.Parse(seOldReferenceType);
+                    int nNewReferenceType = Int32.Parse(seNewReferenceType);
                     int nRetVal;
-                    // A copy is passed by ref, so backupDir keeps the request's value.
+                    // The manager may change backupDirResult; bkDir answers with its value.
                     string backupDirResult = backupDir;
 					Global.RasMgr.UpdateOutlineReferencesinFile(sSessionID, nID ,title, natGuid, oldReferenceGuid, newReferenceGuid
                         , nOldReferenceType, nNewReferenceType, ref backupDirResult, out nRetVal);
-                    // The bkDir element echoes the requested backupDir, not the backupDirResult
-                    // that the manager may have changed.
-                    Response.Write("<GetActualContentDirectoryOk>" + nRetVal.ToString() + "</GetActualContentDirectoryOk>" + "<bkDir>" + backupDir + "</bkDir>");
+                    Response.Write("<GetActualContentDirectoryOk>" + nRetVal.ToString() + "</GetActualContentDirectoryOk>" + "<bkDir>" + backupDirResult + "</bkDir>");
 				    }
 				    catch (System.Runtime.InteropServices.COMException ex)
 				    {

@@ -81,10 +81,27 @@ public sealed class Site : IDisposable
     /// <summary>Logs in and opens a case of its own; returns the SessionID.</summary>
     public string OpenNewCase()
     {
+        return OpenNewCase(out _);
+    }
+
+    public string OpenNewCase(out uint caseId)
+    {
         string session = Login();
-        uint caseId = (uint)Random.Shared.Next(1, int.MaxValue);
+        caseId = (uint)Random.Shared.Next(1, int.MaxValue);
         Assert.Equal("<OpenCaseOK/>", Post("OpenCase.aspx", "<OpenCase><SessionID>" + session + "</SessionID><CaseID>" + caseId + "</CaseID></OpenCase>").Body);
         return session;
+    }
+
+    public string PutFile(string session, string name, string type, byte[] bytes, string gzip = "false")
+    {
+        string query = "PutFile.aspx?SessionID=" + session + "&FileName=" + name + "&FileType=" + type + "&GZip=" + gzip;
+        return Send(HttpMethod.Post, query, new ByteArrayContent(bytes)).Body;
+    }
+
+    public HttpResponseMessage GetFile(string session, string name, string type, string gzip = "false")
+    {
+        string xml = "<GetFile><SessionID>" + session + "</SessionID><File Type=\"" + type + "\" GZip=\"" + gzip + "\">" + name + "</File></GetFile>";
+        return SendRaw(HttpMethod.Post, "GetFile.aspx", new StringContent(xml, Encoding.UTF8, "text/xml"));
     }
 
     public static string Tag(string xml, string tag)

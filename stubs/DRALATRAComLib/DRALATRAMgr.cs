@@ -24,9 +24,16 @@ namespace DRALATRAComLib
             public DateTime LastUsed;
         }
 
+        class RasTask
+        {
+            public string Result;
+            public string File;
+        }
+
         readonly object m_lock = new object();
         readonly Dictionary<string, Session> m_sessions = new Dictionary<string, Session>();
         readonly Dictionary<string, uint> m_userIds = new Dictionary<string, uint>();
+        readonly Dictionary<string, RasTask> m_tasks = new Dictionary<string, RasTask>();
 
         string m_location = "", m_dbName = "", m_noiseWordsFile = "", m_reportPath = "", m_userName = "";
 
@@ -123,19 +130,100 @@ namespace DRALATRAComLib
         }
 
         // ***********************************************************************
-        //  Members that the file, SQL, and search and report jobs fill.
-        public void PutFile(IStream stream, string sessionId, string name, string type, string hash, bool gzip) { throw NotImplemented(); }
-        public void GetFile(IStream stream, string sessionId, string name, string type, string hash, bool gzip) { throw NotImplemented(); }
-        public void FileExists(string sessionId, string name, string type, out bool exists) { throw NotImplemented(); }
-        public void RemoveFile(string sessionId, string name, string type) { throw NotImplemented(); }
-        public void CopyContentFiles(string sessionId, bool hasOCR, string primarySrc, string ocrSrc, string primaryDest, string ocrDest, string newGuid) { throw NotImplemented(); }
-        public void CleanUpFromCopy(string sessionId, bool hasOCR, string primaryFile, string ocrFile, out string taskId) { throw NotImplemented(); }
-        public void CheckGalraNiaTaskProgress(string sessionId, string taskId, out uint percent, out string result) { throw NotImplemented(); }
-        public void GetActualContentDirectory(string sessionId, string navId, out string path) { throw NotImplemented(); }
-        public void GetAnnotationAttachmentFile(IStream stream, string sessionId, string filePath, string hash) { throw NotImplemented(); }
-        public void GetPexFile(IStream stream, string sessionId, string pexFile, string type, string name, string zipCrc) { throw NotImplemented(); }
+        //  Files, in the folder of the session's open case; a file's name is name.type.
+        //  A gzip body is already unpacked by the page's request filter.
+        public void PutFile(IStream stream, string sessionId, string name, string type, string hash, bool gzip)
+        {
+            File.WriteAllBytes(Path.Combine(OpenCaseFolder(sessionId), name + "." + type), ReadStream(stream));
+        }
+
+        public void GetFile(IStream stream, string sessionId, string name, string type, string hash, bool gzip)
+        {
+            WriteFile(stream, Path.Combine(OpenCaseFolder(sessionId), name + "." + type));
+        }
+
+        public void FileExists(string sessionId, string name, string type, out bool exists)
+        {
+            exists = File.Exists(Path.Combine(OpenCaseFolder(sessionId), name + "." + type));
+        }
+
+        public void RemoveFile(string sessionId, string name, string type)
+        {
+            File.Delete(ExistingFile(Path.Combine(OpenCaseFolder(sessionId), name + "." + type)));
+        }
+
+        public void CopyContentFiles(string sessionId, bool hasOCR, string primarySrc, string ocrSrc, string primaryDest, string ocrDest, string newGuid)
+        {
+            string folder = OpenCaseFolder(sessionId);
+            File.Copy(ExistingFile(Path.Combine(folder, primarySrc)), Path.Combine(folder, primaryDest), true);
+            if (hasOCR)
+                File.Copy(ExistingFile(Path.Combine(folder, ocrSrc)), Path.Combine(folder, ocrDest), true);
+        }
+
+        public void CleanUpFromCopy(string sessionId, bool hasOCR, string primaryFile, string ocrFile, out string taskId)
+        {
+            string folder = OpenCaseFolder(sessionId);
+            var deleted = new List<string> { primaryFile };
+            if (hasOCR)
+                deleted.Add(ocrFile);
+            foreach (string file in deleted)
+                File.Delete(ExistingFile(Path.Combine(folder, file)));
+            taskId = NewTask(string.Join(";", deleted), null);
+        }
+
+        public void GetActualContentDirectory(string sessionId, string navId, out string path)
+        {
+            path = Path.Combine(OpenCaseFolder(sessionId), navId);
+        }
+
+        public void GetAnnotationAttachmentFile(IStream stream, string sessionId, string filePath, string hash)
+        {
+            WriteFile(stream, Path.Combine(OpenCaseFolder(sessionId), filePath));
+        }
+
+        public void GetPexFile(IStream stream, string sessionId, string pexFile, string type, string name, string zipCrc)
+        {
+            WriteFile(stream, Path.Combine(OpenCaseFolder(sessionId), pexFile + "." + type));
+        }
+
         public void UpdateOutlineReferencesinFile(string sessionId, int id, string title, string guid, string oldRef, string newRef,
-            int oldType, int newType, ref string backupDir, out int count) { throw NotImplemented(); }
+            int oldType, int newType, ref string backupDir, out int count)
+        {
+            string folder = OpenCaseFolder(sessionId);
+            string[] files = Directory.GetFiles(folder, guid + ".*");
+            if (files.Length == 0)
+                throw new COMException("There is no file " + guid + ".", E_NOTFOUND);
+            string path = files[0];
+            if (!string.IsNullOrEmpty(backupDir))
+            {
+                string backupFolder = Path.Combine(folder, backupDir);
+                Directory.CreateDirectory(backupFolder);
+                backupDir = Path.Combine(backupFolder, Path.GetFileName(path));
+                File.Copy(path, backupDir, true);
+            }
+            string text = File.ReadAllText(path);
+            string replaced = text.Replace(oldRef, newRef);
+            count = (text.Length - text.Replace(oldRef, "").Length) / oldRef.Length;
+            File.WriteAllText(path, replaced);
+        }
+
+        // ***********************************************************************
+        //  Tasks run before their id is returned.
+        public void CheckGalraNiaTaskProgress(string sessionId, string taskId, out uint percent, out string result)
+        {
+            lock (m_lock)
+            {
+                GetSession(sessionId);
+                RasTask task;
+                if (taskId == null || !m_tasks.TryGetValue(taskId, out task))
+                    throw new ArgumentException("There is no task " + taskId + ".", "taskId");
+                percent = 100;
+                result = task.Result;
+            }
+        }
+
+        // ***********************************************************************
+        //  Members that the SQL, and search and report jobs fill.
         public void SqlCmd(IStream stream, string sessionId, bool adminDb, string sql, string hash) { throw NotImplemented(); }
         public void SqlCmdXml(IStream stream, string sessionId, bool adminDb, string sql, string hash) { throw NotImplemented(); }
         public void GetKeyFacts(IStream stream, string sessionId, int keyFactId) { throw NotImplemented(); }
@@ -184,6 +272,65 @@ namespace DRALATRAComLib
             }
             session.LastUsed = DateTime.UtcNow;
             return session;
+        }
+
+        // ***********************************************************************
+        string NewTask(string result, string file)
+        {
+            string taskId = Guid.NewGuid().ToString("N");
+            lock (m_lock)
+                m_tasks[taskId] = new RasTask { Result = result, File = file };
+            return taskId;
+        }
+
+        string OpenCaseFolder(string sessionId)
+        {
+            lock (m_lock)
+            {
+                Session session = GetSession(sessionId);
+                if (session.CaseId == 0)
+                    throw new COMException("No case is open.", E_NOCASE);
+                return CaseFolder(session.CaseId);
+            }
+        }
+
+        static string ExistingFile(string path)
+        {
+            if (!File.Exists(path))
+                throw new COMException("The file " + Path.GetFileName(path) + " does not exist.", E_NOTFOUND);
+            return path;
+        }
+
+        static byte[] ReadStream(IStream stream)
+        {
+            var bytes = new MemoryStream();
+            var buffer = new byte[65536];
+            IntPtr read = Marshal.AllocHGlobal(sizeof(int));
+            try
+            {
+                for (int count; ; bytes.Write(buffer, 0, count))
+                {
+                    stream.Read(buffer, buffer.Length, read);
+                    count = Marshal.ReadInt32(read);
+                    if (count == 0)
+                        break;
+                }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(read);
+            }
+            return bytes.ToArray();
+        }
+
+        static void WriteStream(IStream stream, byte[] bytes)
+        {
+            stream.Write(bytes, bytes.Length, IntPtr.Zero);
+        }
+
+        static void WriteFile(IStream stream, string path)
+        {
+            WriteStream(stream, File.ReadAllBytes(ExistingFile(path)));
         }
 
         // ***********************************************************************
