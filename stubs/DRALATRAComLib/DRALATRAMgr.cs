@@ -3,9 +3,14 @@
 // memory. Only the members that the pages call are here.
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
+using System.Text;
+using System.Xml;
+using Mono.Data.Sqlite;
 
 namespace DRALATRAComLib
 {
@@ -15,6 +20,7 @@ namespace DRALATRAComLib
         const int E_NOCASE = unchecked((int)0x80040655);
         const int E_NOTFOUND = unchecked((int)0x80070002);
         const int E_NOTIMPL = unchecked((int)0x80004001);
+        const int E_FAIL = unchecked((int)0x80004005);
         const uint kSessionTimeout = 20;
 
         class Session
@@ -223,12 +229,52 @@ namespace DRALATRAComLib
         }
 
         // ***********************************************************************
-        //  Members that the SQL, and search and report jobs fill.
-        public void SqlCmd(IStream stream, string sessionId, bool adminDb, string sql, string hash) { throw NotImplemented(); }
-        public void SqlCmdXml(IStream stream, string sessionId, bool adminDb, string sql, string hash) { throw NotImplemented(); }
-        public void GetKeyFacts(IStream stream, string sessionId, int keyFactId) { throw NotImplemented(); }
-        public void GetFileAnnotationNav(IStream stream, string sessionId, int fileId, string fileName, string fileType, string extractImageText, bool extract) { throw NotImplemented(); }
-        public void GetFileTxExhibitNav(IStream stream, string sessionId, int fileId, string fileName, string fileType, string navType) { throw NotImplemented(); }
+        //  SQL on the admin database or on the open case's database. The client's SQL runs as sent.
+        public void SqlCmd(IStream stream, string sessionId, bool adminDb, string sql, string hash)
+        {
+            Query(sessionId, adminDb, sql, null, reader =>
+            {
+                var text = new StringBuilder();
+                var values = new string[reader.FieldCount];
+                for (int i = 0; i < values.Length; i++)
+                    values[i] = reader.GetName(i);
+                if (values.Length > 0)
+                    text.Append(string.Join("\t", values)).Append('\n');
+                while (values.Length > 0 && reader.Read())
+                {
+                    for (int i = 0; i < values.Length; i++)
+                        values[i] = Convert.ToString(reader.GetValue(i), CultureInfo.InvariantCulture);
+                    text.Append(string.Join("\t", values)).Append('\n');
+                }
+                reader.Close();
+                if (values.Length == 0)
+                    text.Append(reader.RecordsAffected);
+                WriteStream(stream, Encoding.UTF8.GetBytes(text.ToString()));
+            });
+        }
+
+        public void SqlCmdXml(IStream stream, string sessionId, bool adminDb, string sql, string hash)
+        {
+            Query(sessionId, adminDb, sql, null, reader => WriteRowsXml(stream, reader));
+        }
+
+        public void GetKeyFacts(IStream stream, string sessionId, int keyFactId)
+        {
+            Query(sessionId, false, "SELECT * FROM KeyFacts WHERE KeyFactID = @id", keyFactId, reader => WriteRowsXml(stream, reader));
+        }
+
+        public void GetFileAnnotationNav(IStream stream, string sessionId, int fileId, string fileName, string fileType, string extractImageText, bool extract)
+        {
+            Query(sessionId, false, "SELECT * FROM Annotations WHERE FileID = @id", fileId, reader => WriteRowsXml(stream, reader));
+        }
+
+        public void GetFileTxExhibitNav(IStream stream, string sessionId, int fileId, string fileName, string fileType, string navType)
+        {
+            Query(sessionId, false, "SELECT * FROM Exhibits WHERE FileID = @id", fileId, reader => WriteRowsXml(stream, reader));
+        }
+
+        // ***********************************************************************
+        //  Members that the search and report jobs fill.
         public void BuildSearchIndex(string sessionId, out string taskId) { throw NotImplemented(); }
         public void UpdateSearchIndex(string sessionId, out string result) { throw NotImplemented(); }
         public void GetSearchResultCount(string sessionId, string filtersXml, string reportGuid, out string taskId) { throw NotImplemented(); }
@@ -331,6 +377,58 @@ namespace DRALATRAComLib
         static void WriteFile(IStream stream, string path)
         {
             WriteStream(stream, File.ReadAllBytes(ExistingFile(path)));
+        }
+
+        void Query(string sessionId, bool adminDb, string sql, object id, Action<IDataReader> write)
+        {
+            string path;
+            if (adminDb)
+            {
+                TouchSession(sessionId);
+                Directory.CreateDirectory(FullPath(m_location));
+                path = Path.Combine(FullPath(m_location), m_dbName + ".db");
+            }
+            else
+                path = Path.Combine(OpenCaseFolder(sessionId), "case.db");
+            try
+            {
+                using (var connection = new SqliteConnection("Data Source=" + path))
+                using (var command = new SqliteCommand(sql, connection))
+                {
+                    connection.Open();
+                    if (id != null)
+                        command.Parameters.AddWithValue("@id", id);
+                    using (var reader = command.ExecuteReader())
+                        write(reader);
+                }
+            }
+            catch (SqliteException ex)
+            {
+                throw new COMException(ex.Message, E_FAIL);
+            }
+        }
+
+        //  <Rows><Row><column>value</column>...</Row>...</Rows>, or <Rows RecordsAffected="n"/>.
+        static void WriteRowsXml(IStream stream, IDataReader reader)
+        {
+            var text = new StringBuilder();
+            using (XmlWriter xml = XmlWriter.Create(text, new XmlWriterSettings { OmitXmlDeclaration = true }))
+            {
+                xml.WriteStartElement("Rows");
+                while (reader.FieldCount > 0 && reader.Read())
+                {
+                    xml.WriteStartElement("Row");
+                    for (int i = 0; i < reader.FieldCount; i++)
+                        xml.WriteElementString(XmlConvert.EncodeLocalName(reader.GetName(i)), Convert.ToString(reader.GetValue(i), CultureInfo.InvariantCulture));
+                    xml.WriteEndElement();
+                }
+                int fields = reader.FieldCount;
+                reader.Close();
+                if (fields == 0)
+                    xml.WriteAttributeString("RecordsAffected", reader.RecordsAffected.ToString());
+                xml.WriteEndElement();
+            }
+            WriteStream(stream, Encoding.UTF8.GetBytes(text.ToString()));
         }
 
         // ***********************************************************************
