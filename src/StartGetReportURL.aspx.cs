@@ -56,30 +56,30 @@ namespace SelriFen
                     // Each tag is read only while every earlier tag was found, so bResult ends
                     // false at the first missing tag and later tags are left unread.
                     sStartId = GetHashtableString(hashtable, "StartId", out bResult);
-                    // The numeric tags must be integer text. int.Parse runs outside the try block,
-                    // so a parse failure never reaches the DEVERROR response.
-                    nStartId = int.Parse(sStartId);
+                    // The numeric tags must be integer text; any other text fails the check as a
+                    // missing tag does.
+                    bResult = bResult && int.TryParse(sStartId, out nStartId);
                 }
 
                 //5. EndID
                 if (bResult)
                 {
                     sEndId = GetHashtableString(hashtable, "EndId", out bResult);
-                    nEndId = int.Parse(sEndId);
+                    bResult = bResult && int.TryParse(sEndId, out nEndId);
                 }
 
                 //6. Items Per page.
                 if(bResult)
                 {
                     sItemsPerPage = GetHashtableString(hashtable , "ItemsPerPage", out bResult);
-                    nItemsPerPage = int.Parse(sItemsPerPage);
+                    bResult = bResult && int.TryParse(sItemsPerPage, out nItemsPerPage);
                 }
 
                 //7. Zoom Factor
                 if(bResult)
                 {
                     sZoomFactor = GetHashtableString(hashtable , "ZoomFactor", out bResult);
-                    nZoomFactor = int.Parse(sZoomFactor);
+                    bResult = bResult && int.TryParse(sZoomFactor, out nZoomFactor);
                 }
 
                 // A single code covers every missing tag. The response does not say which tag

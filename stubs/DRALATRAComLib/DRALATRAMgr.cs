@@ -6,10 +6,13 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
+using System.Xml.Linq;
 using Mono.Data.Sqlite;
 
 namespace DRALATRAComLib
@@ -19,9 +22,10 @@ namespace DRALATRAComLib
         const int E_SESSION = unchecked((int)0x80040654);
         const int E_NOCASE = unchecked((int)0x80040655);
         const int E_NOTFOUND = unchecked((int)0x80070002);
-        const int E_NOTIMPL = unchecked((int)0x80004001);
         const int E_FAIL = unchecked((int)0x80004005);
         const uint kSessionTimeout = 20;
+        const string kCaseDb = "case.db";
+        const string kIndexFile = "search.idx";
 
         class Session
         {
@@ -220,11 +224,8 @@ namespace DRALATRAComLib
             lock (m_lock)
             {
                 GetSession(sessionId);
-                RasTask task;
-                if (taskId == null || !m_tasks.TryGetValue(taskId, out task))
-                    throw new ArgumentException("There is no task " + taskId + ".", "taskId");
                 percent = 100;
-                result = task.Result;
+                result = FindTask(taskId).Result;
             }
         }
 
@@ -274,27 +275,109 @@ namespace DRALATRAComLib
         }
 
         // ***********************************************************************
-        //  Members that the search and report jobs fill.
-        public void BuildSearchIndex(string sessionId, out string taskId) { throw NotImplemented(); }
-        public void UpdateSearchIndex(string sessionId, out string result) { throw NotImplemented(); }
-        public void GetSearchResultCount(string sessionId, string filtersXml, string reportGuid, out string taskId) { throw NotImplemented(); }
-        public void GenerateReport(string sessionId, uint type, string filtersXml, ref string reportGuid, out string taskId) { throw NotImplemented(); }
+        //  Search: a word index over the open case's files, a line a word: the word, then the files holding it.
+        public void BuildSearchIndex(string sessionId, out string taskId)
+        {
+            taskId = NewTask(BuildIndex(OpenCaseFolder(sessionId)).ToString(), null);
+        }
+
+        public void UpdateSearchIndex(string sessionId, out string result)
+        {
+            result = BuildIndex(OpenCaseFolder(sessionId)).ToString();
+        }
+
+        public void GetSearchResultCount(string sessionId, string filtersXml, string reportGuid, out string taskId)
+        {
+            string index = Path.Combine(OpenCaseFolder(sessionId), kIndexFile);
+            if (!File.Exists(index))
+                throw new COMException("The search index has not been built.", E_NOTFOUND);
+            var filesOfWord = File.ReadAllLines(index).Select(line => line.Split('\t')).ToDictionary(parts => parts[0], parts => parts.Skip(1));
+            var hits = new HashSet<string>(filesOfWord.Values.SelectMany(files => files));
+            foreach (string word in Words(Text(filtersXml)))
+                hits.IntersectWith(filesOfWord.ContainsKey(word) ? filesOfWord[word] : Enumerable.Empty<string>());
+            taskId = NewTask(hits.Count.ToString(), null);
+        }
+
+        // ***********************************************************************
+        //  Reports: <report folder>/<reportGuid>.xml lists the case files that hold all the filter's words.
+        public void GenerateReport(string sessionId, uint type, string filtersXml, ref string reportGuid, out string taskId)
+        {
+            string folder = OpenCaseFolder(sessionId);
+            if (string.IsNullOrEmpty(reportGuid))
+                reportGuid = Guid.NewGuid().ToString("N");
+            HashSet<string> filter = Words(Text(filtersXml));
+            var report = new XElement("Report", new XAttribute("Guid", reportGuid), new XAttribute("Type", type));
+            foreach (var file in CaseWords(folder).Where(file => filter.IsSubsetOf(file.Value)))
+                report.Add(new XElement("Item", new XAttribute("Id", report.Elements().Count() + 1), new XAttribute("File", file.Key)));
+            Directory.CreateDirectory(FullPath(m_reportPath));
+            report.Save(ReportPath(reportGuid));
+            taskId = NewTask(report.Elements().Count().ToString(), null);
+        }
+
         public void StartGetReportFile(string sessionId, string reportGuid, string filtersXml, string delimitersXml, uint fileType, bool useOutlineImages,
-            bool doAppend, bool writeImageAsHex, bool excludeImages, bool isPrint, string outputFile, out string taskId) { throw NotImplemented(); }
+            bool doAppend, bool writeImageAsHex, bool excludeImages, bool isPrint, string outputFile, out string taskId)
+        {
+            TouchSession(sessionId);
+            string delimiter = Text(delimitersXml);
+            if (delimiter == "")
+                delimiter = "\t";
+            var items = ReportItems(reportGuid).ToList();
+            string text = string.Concat(items.Select(item => (string)item.Attribute("Id") + delimiter + (string)item.Attribute("File") + "\n"));
+            string path = Path.Combine(FullPath(m_reportPath), outputFile);
+            if (doAppend)
+                File.AppendAllText(path, text);
+            else
+                File.WriteAllText(path, text);
+            taskId = NewTask(items.Count.ToString(), path);
+        }
+
         public void StartGetReportURL(string sessionId, string reportGuid, string filtersXml, uint startId, uint endId, uint itemsPerPage, uint zoom,
-            out string taskId, out string url) { throw NotImplemented(); }
-        public void GetReportFile(IStream stream, string sessionId, string reportGuid, string taskId, bool isXml) { throw NotImplemented(); }
+            out string taskId, out string url)
+        {
+            TouchSession(sessionId);
+            var items = ReportItems(reportGuid).Where(item => (uint)item.Attribute("Id") >= startId && (uint)item.Attribute("Id") <= endId)
+                .Take((int)Math.Min(itemsPerPage, int.MaxValue)).ToList();
+            var page = new XElement("html", new XElement("body", items.Select(item =>
+                new XElement("p", new XAttribute("id", "item" + (string)item.Attribute("Id")), (string)item.Attribute("File")))));
+            string path = Path.Combine(FullPath(m_reportPath), reportGuid + "_" + startId + "_" + endId + ".html");
+            File.WriteAllText(path, page.ToString());
+            url = new Uri(path).AbsoluteUri;
+            taskId = NewTask(items.Count.ToString(), path);
+        }
+
+        public void GetReportFile(IStream stream, string sessionId, string reportGuid, string taskId, bool isXml)
+        {
+            TouchSession(sessionId);
+            WriteFile(stream, isXml ? ReportPath(reportGuid) : FindTask(taskId).File);
+        }
+
         public void GetReportNavPane(IStream stream, string sessionId, string reportGuid, uint issueId, uint navType, uint parentType, uint docType,
             uint docId, uint groupIndex, uint annotType, uint issueColor, uint autoTagColor, uint quickMarkColor, uint searchHiliteColor,
-            bool conflate, bool showIssueNumbering, bool extractImageText) { throw NotImplemented(); }
+            bool conflate, bool showIssueNumbering, bool extractImageText)
+        {
+            TouchSession(sessionId);
+            var pane = new XElement("NavPane", ReportItems(reportGuid).Where(item => docId == 0xFFFFFFFF || (uint)item.Attribute("Id") == docId)
+                .Select(item => new XElement("Node", item.Attributes())));
+            WriteStream(stream, Encoding.UTF8.GetBytes(pane.ToString(SaveOptions.DisableFormatting)));
+        }
+
         public void GetContentExcerpt_35(IStream stream, string sessionId, ref int contentId, string contentType, ref int raw1, ref int raw2,
             ref int raw3, ref int raw4, int dispLoc, int preHighlightId, string reportOptionsXml, bool lineBreaks, bool outlineImage,
             int pageLineNumStyle, bool includeSource, bool isSmartTag, int sliceRepeatCount, out bool isImage, out string caseTitle,
-            out string docLevelIssueCitation, out string citation, out string textExcerpt) { throw NotImplemented(); }
-
-        static Exception NotImplemented()
+            out string docLevelIssueCitation, out string citation, out string textExcerpt)
         {
-            return new COMException("not implemented", E_NOTIMPL);
+            string folder = OpenCaseFolder(sessionId);
+            string file = contentId + "." + contentType;
+            string text = File.ReadAllText(ExistingFile(Path.Combine(folder, file)));
+            raw1 = Math.Min(Math.Max(raw1, 0), text.Length);
+            raw2 = Math.Min(Math.Max(raw2, raw1), text.Length);
+            textExcerpt = text.Substring(raw1, raw2 - raw1);
+            if (!lineBreaks)
+                textExcerpt = Regex.Replace(textExcerpt, "\r\n|\r|\n", " ");
+            isImage = false;
+            caseTitle = "Case " + Path.GetFileName(folder);
+            docLevelIssueCitation = "";
+            citation = file + " " + raw1 + "-" + raw2;
         }
 
         // ***********************************************************************
@@ -327,6 +410,15 @@ namespace DRALATRAComLib
             lock (m_lock)
                 m_tasks[taskId] = new RasTask { Result = result, File = file };
             return taskId;
+        }
+
+        RasTask FindTask(string taskId)
+        {
+            RasTask task;
+            lock (m_lock)
+                if (taskId == null || !m_tasks.TryGetValue(taskId, out task))
+                    throw new ArgumentException("There is no task " + taskId + ".", "taskId");
+            return task;
         }
 
         string OpenCaseFolder(string sessionId)
@@ -389,7 +481,7 @@ namespace DRALATRAComLib
                 path = Path.Combine(FullPath(m_location), m_dbName + ".db");
             }
             else
-                path = Path.Combine(OpenCaseFolder(sessionId), "case.db");
+                path = Path.Combine(OpenCaseFolder(sessionId), kCaseDb);
             try
             {
                 using (var connection = new SqliteConnection("Data Source=" + path))
@@ -429,6 +521,55 @@ namespace DRALATRAComLib
                 xml.WriteEndElement();
             }
             WriteStream(stream, Encoding.UTF8.GetBytes(text.ToString()));
+        }
+
+        // ***********************************************************************
+        //  The words of a text: letters and digits, lower case, without the noise words.
+        HashSet<string> Words(string text)
+        {
+            string noiseWordsFile = m_noiseWordsFile == "" ? "" : FullPath(m_noiseWordsFile);
+            var noiseWords = File.Exists(noiseWordsFile) ? File.ReadAllLines(noiseWordsFile).Select(word => word.Trim().ToLowerInvariant()) : new string[0];
+            var words = new HashSet<string>(Regex.Matches(text, @"[\p{L}\p{Nd}]+").Cast<Match>().Select(match => match.Value.ToLowerInvariant()));
+            words.ExceptWith(noiseWords);
+            return words;
+        }
+
+        //  The words of each file in the case folder but the database and the index, by file name.
+        SortedDictionary<string, HashSet<string>> CaseWords(string folder)
+        {
+            var files = new SortedDictionary<string, HashSet<string>>(StringComparer.Ordinal);
+            foreach (string path in Directory.GetFiles(folder))
+            {
+                string name = Path.GetFileName(path);
+                if (!name.StartsWith(kCaseDb) && name != kIndexFile)
+                    files[name] = Words(File.ReadAllText(path));
+            }
+            return files;
+        }
+
+        int BuildIndex(string folder)
+        {
+            var files = CaseWords(folder);
+            var lines = files.SelectMany(file => file.Value.Select(word => new { Word = word, File = file.Key }))
+                .GroupBy(entry => entry.Word).OrderBy(group => group.Key, StringComparer.Ordinal)
+                .Select(group => group.Key + "\t" + string.Join("\t", group.Select(entry => entry.File)));
+            File.WriteAllLines(Path.Combine(folder, kIndexFile), lines);
+            return files.Count;
+        }
+
+        static string Text(string xml)
+        {
+            return string.IsNullOrWhiteSpace(xml) ? "" : XElement.Parse(xml, LoadOptions.PreserveWhitespace).Value;
+        }
+
+        string ReportPath(string reportGuid)
+        {
+            return Path.Combine(FullPath(m_reportPath), reportGuid + ".xml");
+        }
+
+        IEnumerable<XElement> ReportItems(string reportGuid)
+        {
+            return XElement.Load(ExistingFile(ReportPath(reportGuid))).Elements("Item");
         }
 
         // ***********************************************************************
