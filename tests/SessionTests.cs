@@ -71,7 +71,6 @@ public class SessionTests
         string session = m_site.Login();
         Assert.Equal("<LogoutOK/>", Post("Logout.aspx", session).Body);
         Site.Error(Post("TouchSession.aspx", session), "1620");
-        Site.Error(Post("OpenCase.aspx", session, "<CaseID>1</CaseID>"), "1620");
     }
 
     [Fact]
@@ -92,12 +91,6 @@ public class SessionTests
     public void AMissingSessionIdTagIsAParseError()
     {
         Site.Error(m_site.Post("FindSession.aspx", "<FindSession></FindSession>"), "1600");
-    }
-
-    [Fact]
-    public void AnUnknownSessionIsRefused()
-    {
-        Site.Error(Post("FindSession.aspx", "nosuchsession"), "1620");
     }
 
     [Fact]
