@@ -10,6 +10,7 @@ dotnet build src/SelriFen.csproj -nologo -v q
 rm -rf "$run" && mkdir -p "$run"
 sed -e "s|@PORT@|$PORT|g; s|@RUN@|$run|g; s|@SITE@|$site|g" conf/nginx.conf > "$run/nginx.conf"
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
+trap exit INT TERM
 nginx -p "$run" -c "$run/nginx.conf" -e "$run/error.log" &
 (umask 0; exec fastcgi-mono-server4 /applications=/:"$site" /socket=unix /filename="$run/fastcgi.sock") &
 wait -n
