@@ -28,7 +28,7 @@ namespace SelriFen
 				if( !bContinue ) strMissingXMLTags = "SessionID";
 
 				string strTaskID = GetHashtableString( hashtable, "TaskID", out bContinue );
-				if( !bContinue ) strMissingXMLTags = "TaskID";
+				if( !bContinue ) strMissingXMLTags += " TaskID";
 
 				// if they have all the required xml tags then go on
 				if ( strMissingXMLTags == "" )
@@ -42,7 +42,7 @@ namespace SelriFen
 						string strCheckTaskProgressResult = 
 							string.Format(
 							"<TaskProgressOK><ProgressPercent>{0}</ProgressPercent><ProgressString>{1}</ProgressString></TaskProgressOK>",
-							uiTaskProgress, strTaskResult);
+							uiTaskProgress, System.Security.SecurityElement.Escape( strTaskResult ));
 						
 						Response.Write( strCheckTaskProgressResult );		
 					} 

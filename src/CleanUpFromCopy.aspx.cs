@@ -28,10 +28,10 @@ namespace SelriFen
 				if( !bContinue ) strMissingXMLTags = "SessionID";
 
 				string strHasOCR = GetHashtableString( hashtable, "HasOCR", out bContinue );
-				if( !bContinue ) strMissingXMLTags = " HasOCR";
+				if( !bContinue ) strMissingXMLTags += " HasOCR";
 
 				string strPrimaryFile = GetHashtableString( hashtable, "PrimaryFile", out bContinue );
-				if( !bContinue ) strMissingXMLTags = " PrimaryFile";
+				if( !bContinue ) strMissingXMLTags += " PrimaryFile";
 
 				bool bHasOCR = false;
 				string strOCRFile = "";
@@ -39,7 +39,7 @@ namespace SelriFen
 				{
 					bHasOCR = true;
 					strOCRFile = GetHashtableString( hashtable, "OCRFile", out bContinue );
-					if( !bContinue ) strMissingXMLTags = " OCRFile";
+					if( !bContinue ) strMissingXMLTags += " OCRFile";
 				}
 				
 

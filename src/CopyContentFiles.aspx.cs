@@ -29,13 +29,13 @@ namespace SelriFen
 				if( !bContinue ) strMissingXMLTags = "SessionID";
 
 				string strHasOCR = GetHashtableString( hashtable, "HasOCR", out bContinue );
-				if( !bContinue ) strMissingXMLTags = " HasOCR";
+				if( !bContinue ) strMissingXMLTags += " HasOCR";
 
 				string strPrimarySourceFile = GetHashtableString( hashtable, "PrimarySourceFile", out bContinue );
-				if( !bContinue ) strMissingXMLTags = " PrimarySourceFile";
+				if( !bContinue ) strMissingXMLTags += " PrimarySourceFile";
 
 				string strPrimaryDestFile = GetHashtableString( hashtable, "PrimaryDestFile", out bContinue );
-				if( !bContinue ) strMissingXMLTags = " PrimaryDestFile";
+				if( !bContinue ) strMissingXMLTags += " PrimaryDestFile";
 
 				bool bHasOCR = false;
 				string strOCRSourceFile = "";
@@ -45,14 +45,14 @@ namespace SelriFen
 				{
 					bHasOCR = true;
 					strOCRSourceFile = GetHashtableString( hashtable, "OCRSourceFile", out bContinue );
-					if( !bContinue ) strMissingXMLTags = " OCRSourceFile";
+					if( !bContinue ) strMissingXMLTags += " OCRSourceFile";
 
 					strOCRDestFile = GetHashtableString( hashtable, "OCRDestFile", out bContinue );
-					if( !bContinue ) strMissingXMLTags = " OCRDestFile";
+					if( !bContinue ) strMissingXMLTags += " OCRDestFile";
 				}
 
 				string strNewGuid = GetHashtableString( hashtable, "NewGuid", out bContinue );
-				if( !bContinue ) strMissingXMLTags = " NewGuid";
+				if( !bContinue ) strMissingXMLTags += " NewGuid";
 
 				// if they have all the required xml tags then go on
 				if ( strMissingXMLTags == "" )

@@ -33,6 +33,7 @@ namespace SelriFen
 				xmlTextReader = new XmlTextReader( HttpContext.Current.Request.InputStream );
 				xmlTextReader.WhitespaceHandling = WhitespaceHandling.None;
 				xmlTextReader.XmlResolver = null;
+				xmlTextReader.DtdProcessing = DtdProcessing.Prohibit;
 				string strName = "";
 				string strValue = "";
 				while( xmlTextReader.Read() )
@@ -75,6 +76,7 @@ namespace SelriFen
 			}
 			catch (Exception ex)
 			{
+				hashtable.Clear();
 				hashtable.Add( "ERROR", ex.Message );		
 			}
 			finally

@@ -27,7 +27,7 @@ namespace SelriFen
 				if( !bContinue ) strMissingXMLTags = "SessionID";
 
 				string strFileName = GetHashtableString( hashtable, "File", out bContinue );
-				if( !bContinue ) strMissingXMLTags = " FileName";
+				if( !bContinue ) strMissingXMLTags += " FileName";
 
 				string strFileType = GetHashtableString( hashtable, "File Attributes Type", out bContinue );
 				if( !bContinue ) strMissingXMLTags += " FileType";

@@ -33,7 +33,7 @@ namespace SelriFen
 				if ( bContinue ) 
 				{
 					strReportType = GetHashtableString( hashtable, "ReportType", out bContinue );
-					iReportType = int.Parse( strReportType );
+					bContinue = bContinue && int.TryParse( strReportType, out iReportType );
 				}
 				if ( bContinue ) strUID = GetHashtableString( hashtable, "ReportGuid", out bContinue );
 				if ( bContinue ) strOptionsFiltersXML = GetHashtableString( hashtable, "OptionsFiltersXML", out bContinue );

@@ -29,7 +29,7 @@ namespace SelriFen
 				if( !bContinue ) strMissingXMLTags = "SessionID";
 
 				string strNavId = GetHashtableString( hashtable, "navId", out bContinue );
-				if( !bContinue ) strMissingXMLTags = " navId";				
+				if( !bContinue ) strMissingXMLTags += " navId";				
 
 				// if they have all the required xml tags then go on
 				if ( strMissingXMLTags == "" )

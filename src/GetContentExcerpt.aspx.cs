@@ -117,6 +117,10 @@ namespace SelriFen
 				{
 					ResponseError( m_kstrArgumentException, ex.Message );
 				}
+				catch (System.Exception ex)
+				{
+					SendErrorResponse( ex.Message );
+				}
 			}
 			else
 			{

@@ -47,7 +47,7 @@ namespace SelriFen
 
                 //  File ID - always required
                 if(bValid)
-                    iFileID = int.Parse(GetHashtableString(oHash, "File Attributes ID", out bValid));
+                    bValid = int.TryParse(GetHashtableString(oHash, "File Attributes ID", out bValid), out iFileID);
               
                 //  ExtractImageText - not always required
                 bool bExtractImageText = true;

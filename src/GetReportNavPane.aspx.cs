@@ -43,66 +43,68 @@ namespace SelriFen
                 if(bValid)
                 {
                     string kstrVal = GetHashtableString(oHash, "IssueId", out bValid);
-                    iIssueID = int.Parse(kstrVal);                            
+                    bValid = int.TryParse(kstrVal, out iIssueID);                            
                 }
                 //  ReportNavType - always required
                 if(bValid)
                 {
                     string kstrVal = GetHashtableString(oHash, "ReportNavType", out bValid);
-                    iReportNavType = int.Parse(kstrVal);                            
+                    bValid = int.TryParse(kstrVal, out iReportNavType);                            
                 }
                 //  DocumentType - always required
                 if(bValid)
                 {
                     string kstrVal = GetHashtableString(oHash, "DocumentType", out bValid);
-                    iDocType = int.Parse(kstrVal);                            
+                    bValid = int.TryParse(kstrVal, out iDocType);                            
                 }
 
                 //  DocID - always required
                 if(bValid)
                 {
                     string kstrVal = GetHashtableString(oHash, "DocID", out bValid);
-                    iDocID = int.Parse(kstrVal);                            
+                    bValid = int.TryParse(kstrVal, out iDocID);                            
                 }
 
                 //  GroupIndex - always required
                 if(bValid)
                 {
                     string kstrVal = GetHashtableString(oHash, "GroupIndex", out bValid);
-                    iGroupIndex = int.Parse(kstrVal);
+                    bValid = int.TryParse(kstrVal, out iGroupIndex);
                 }
 
                 //  AnnotType - always required
                 if(bValid)
                 {
                     string kstrVal = GetHashtableString(oHash, "AnnotType", out bValid);
-                    iAnnotType = int.Parse(kstrVal);
+                    bValid = int.TryParse(kstrVal, out iAnnotType);
                 }
 
                 //  ParentType - always required
                 if(bValid)
                 {
                     string kstrVal = GetHashtableString(oHash, "ParentType", out bValid);
-                    iParentType = int.Parse(kstrVal);
+                    bValid = int.TryParse(kstrVal, out iParentType);
                 }
 
                 //  ShowIssueNumbering - always required
                 if(bValid)
                 {
                     string kstrVal = GetHashtableString(oHash, "ShowIssueNumbering", out bValid);
-                    bShowIssueNumbering = (int.Parse(kstrVal) != 0);
+                    int iShowIssueNumbering;
+                    bValid = int.TryParse(kstrVal, out iShowIssueNumbering);
+                    bShowIssueNumbering = (iShowIssueNumbering != 0);
                 }
                 //  Issue Color - always required
                 if(bValid)
-                    iIssueColor = ulong.Parse(GetHashtableString(oHash, "Colors Attributes Issue", out bValid));
+                    bValid = ulong.TryParse(GetHashtableString(oHash, "Colors Attributes Issue", out bValid), out iIssueColor);
   
                 //  AutoTag Color - always required
                 if(bValid)
-                    iAutoTagColor = ulong.Parse(GetHashtableString(oHash, "Colors Attributes AutoTag", out bValid));
+                    bValid = ulong.TryParse(GetHashtableString(oHash, "Colors Attributes AutoTag", out bValid), out iAutoTagColor);
 
                 //  QuickMark Color - always required
                 if(bValid)
-                    iQuickMarkColor = ulong.Parse(GetHashtableString(oHash, "Colors Attributes QuickMark", out bValid));
+                    bValid = ulong.TryParse(GetHashtableString(oHash, "Colors Attributes QuickMark", out bValid), out iQuickMarkColor);
 
                 //  SearchHilite Color - not always required
                 if(bValid)
@@ -116,7 +118,11 @@ namespace SelriFen
                 }
                 //  ConflateFlag - always required
                 if(bValid)
-                    bConflateFlag = (int.Parse(GetHashtableStringEx(oHash, "ConflateFlag")) != 0);
+                {
+                    int iConflateFlag;
+                    bValid = int.TryParse(GetHashtableString(oHash, "ConflateFlag"), out iConflateFlag);
+                    bConflateFlag = (iConflateFlag != 0);
+                }
 
                 //  SearchHilite Color - not always required
                 if(bValid)

@@ -100,6 +100,7 @@ namespace SelriFen
             }
             catch(Exception)
             {
+                throw;
             }  //  end init exception block
         }  //  end Application_Start()
 

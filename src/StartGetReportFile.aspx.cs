@@ -28,6 +28,7 @@ namespace SelriFen
 				string strFileType = "";
 
 				int uiFileType = 0;
+				int iFlag = 0;
 				bool UseOutlineImagesFlag = false;
 				bool DoAppend = false;
 				bool WriteImageAsHex = false;
@@ -45,12 +46,13 @@ namespace SelriFen
 				if ( bContinue ) 
 				{
 					strFileType = GetHashtableString( hashtable, "FileType", out bContinue );
-					uiFileType = int.Parse( strFileType );
+					bContinue = bContinue && int.TryParse( strFileType, out uiFileType );
 				}
 				if ( bContinue )
 				{
 					string strUseOutlineImagesFlag = GetHashtableString( hashtable, "UseOutlineImagesFlag", out bContinue );
-					UseOutlineImagesFlag = int.Parse( strUseOutlineImagesFlag ) != 0;
+					bContinue = bContinue && int.TryParse( strUseOutlineImagesFlag, out iFlag );
+					UseOutlineImagesFlag = iFlag != 0;
 				}
 				if ( bContinue )
 				{
@@ -61,17 +63,20 @@ namespace SelriFen
 				if ( bContinue )
 				{
 					string strWriteImageAsHex = GetHashtableString( hashtable, "WriteImageAsHex", out bContinue );
-					WriteImageAsHex	= int.Parse( strWriteImageAsHex ) != 0;
+					bContinue = bContinue && int.TryParse( strWriteImageAsHex, out iFlag );
+					WriteImageAsHex = iFlag != 0;
 				}
 				if ( bContinue )
 				{
 					string strExcludeImages = GetHashtableString( hashtable, "ExcludeImages", out bContinue );
-					ExcludeImages	= int.Parse( strExcludeImages ) != 0;
+					bContinue = bContinue && int.TryParse( strExcludeImages, out iFlag );
+					ExcludeImages = iFlag != 0;
 				}
 				if ( bContinue )
 				{
 					string strIsPrint = GetHashtableString( hashtable, "IsPrint", out bContinue );
-					IsPrint	= int.Parse( strIsPrint ) != 0;
+					bContinue = bContinue && int.TryParse( strIsPrint, out iFlag );
+					IsPrint = iFlag != 0;
 				}    
 				if ( bContinue ) strOutPutFile = GetHashtableString( hashtable, "OutPutFile", out bContinue );
 

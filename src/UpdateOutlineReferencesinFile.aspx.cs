@@ -21,8 +21,8 @@ namespace SelriFen
                 hashtable  = ParseXML();
                 //
 				bool bResult = true ;
-                // An empty strError means every required tag was found. A missing tag overwrites
-                // strError, so only the last missing tag is named.
+                // An empty strError means every required tag was found. Each missing tag is added
+                // to strError, so every missing tag is named.
                 string strError = "";
 
                 string sSessionID = GetHashtableString(hashtable, "SessionID"	, out bResult);
@@ -32,19 +32,19 @@ namespace SelriFen
 				string backupDir = GetHashtableString(hashtable, "backupDir"	, out bResult);
 				//
                 string sID = GetHashtableString(hashtable, "ID" , out bResult);
-                if (!bResult) strError = " ID";
+                if (!bResult) strError += " ID";
 				string title = GetHashtableString(hashtable, "title", out bResult);
-                if (!bResult) strError = " title";
+                if (!bResult) strError += " title";
                 string natGuid = GetHashtableString(hashtable, "GUID", out bResult);
-                if (!bResult) strError = " GUID";
+                if (!bResult) strError += " GUID";
                 string oldReferenceGuid = GetHashtableString(hashtable, "oldReferenceGuid", out bResult);
-                if (!bResult) strError = " oldReferenceGuid";
+                if (!bResult) strError += " oldReferenceGuid";
                 string newReferenceGuid = GetHashtableString(hashtable, "newReferenceGuid", out bResult);
-                if (!bResult) strError = " newReferenceGuid";
+                if (!bResult) strError += " newReferenceGuid";
                 string seOldReferenceType = GetHashtableString(hashtable, "eOldReferenceType", out bResult);
-                if (!bResult) strError = " eOldReferenceType";
+                if (!bResult) strError += " eOldReferenceType";
                 string seNewReferenceType = GetHashtableString(hashtable, "eNewReferenceType", out bResult);
-                if (!bResult) strError = " eNewReferenceType";
+                if (!bResult) strError += " eNewReferenceType";
 
 				if (strError == "")
 				{

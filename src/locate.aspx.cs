@@ -59,7 +59,7 @@ namespace SelriFen
 
                         string kstrRepositoryVersion = string.Format("{0}.{1}", iRepositoryVersionMajor, iRepositoryVersionMinor);
         
-                        XmlWriter kowWriter = new XmlTextWriter(System.Web.HttpContext.Current.Response.OutputStream, System.Text.Encoding.ASCII);
+                        XmlWriter kowWriter = new XmlTextWriter(System.Web.HttpContext.Current.Response.OutputStream, new System.Text.UTF8Encoding(false));
                         kowWriter.WriteStartElement("LocateOK");
 		                kowWriter.WriteElementString("RepositoryLocation", kstrRepositoryLocation);				
                         kowWriter.WriteElementString("RepositoryName", kstrRepositoryName);				

@@ -124,6 +124,14 @@ public class ReportTests
     }
 
     [Fact]
+    public void StartGetReportFileRefusesAMissingOrNonIntegerTag()
+    {
+        string start = "<StartGetReportFile><SessionID>" + m_site.Login() + "</SessionID><ReportGuid>g</ReportGuid><OptionsFiltersXML/><ReportDelimitersXML/>";
+        Site.Error(m_site.Post("StartGetReportFile.aspx", start + "<UseOutlineImagesFlag>0</UseOutlineImagesFlag></StartGetReportFile>"), "1600");
+        Site.Error(m_site.Post("StartGetReportFile.aspx", start + "<FileType>1</FileType><UseOutlineImagesFlag>no</UseOutlineImagesFlag></StartGetReportFile>"), "1600");
+    }
+
+    [Fact]
     public void GetReportNavPaneShowsTheAskedDocument()
     {
         string session = CaseWithFiles(), guid = Guid.NewGuid().ToString("N");

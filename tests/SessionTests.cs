@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using Xunit;
 
 namespace SelriFen.Tests;
@@ -79,6 +80,29 @@ public class SessionTests
         var answer = m_site.Send(HttpMethod.Get, "Default.aspx");
         Assert.Equal(200, answer.Status);
         Assert.Contains("id=\"form1\"", answer.Body);
+    }
+
+    [Fact]
+    public void ASettingThatCannotBeReadFailsEveryPageWithItsError()
+    {
+        string root = Directory.CreateTempSubdirectory().FullName;
+        var copy = new ProcessStartInfo("bash", "-c \"cp -r start.sh conf src stubs '" + root + "' && cd '" + root + "' && chmod 755 . && rm -rf src/bin src/obj src/App_Data stubs/*/bin stubs/*/obj\"") { WorkingDirectory = Site.Root };
+        Process.Start(copy).WaitForExit();
+        string config = Path.Combine(root, "src", "Web.config");
+        File.WriteAllText(config, File.ReadAllText(config).Replace("\"NavPaneShouldExtractTextForImages\" value=\"1\"", "\"NavPaneShouldExtractTextForImages\" value=\"yes\""));
+        using (var site = new Site(root))
+        {
+            var answer = site.Post("locate.aspx", "<Locate/>");
+            Assert.Equal(500, answer.Status);
+            Assert.Contains("FormatException", answer.Body);
+        }
+        Directory.Delete(root, true);
+    }
+
+    [Fact]
+    public void ABodyWithADocumentTypeIsAParseError()
+    {
+        Site.Error(m_site.Post("locate.aspx", "<!DOCTYPE Locate><Locate/>"), "1600");
     }
 
     [Fact]

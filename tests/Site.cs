@@ -16,14 +16,17 @@ public sealed class Site : IDisposable
     readonly StringBuilder m_log = new StringBuilder();
     readonly HttpClient m_client = new HttpClient { Timeout = TimeSpan.FromMinutes(3) };
 
-    public Site()
+    public Site() : this(Root) { }
+
+    /// <summary>Starts the site in this copy of the project; ready at its first answer from the server behind nginx.</summary>
+    internal Site(string root)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         Url = "http://127.0.0.1:" + port + "/";
-        var start = new ProcessStartInfo("bash", "start.sh") { WorkingDirectory = Root, RedirectStandardOutput = true, RedirectStandardError = true };
+        var start = new ProcessStartInfo("bash", "start.sh") { WorkingDirectory = root, RedirectStandardOutput = true, RedirectStandardError = true };
         start.Environment["PORT"] = port.ToString();
         m_process = Process.Start(start);
         m_process.OutputDataReceived += (s, e) => { lock (m_log) m_log.AppendLine(e.Data); };
@@ -34,7 +37,7 @@ public sealed class Site : IDisposable
         {
             try
             {
-                if (Post("locate.aspx", "<Locate/>").Body.Contains("<LocateOK>"))
+                if (Post("locate.aspx", "<Locate/>").Status != 502)
                     return;
             }
             catch (HttpRequestException) { }
