@@ -44,7 +44,7 @@ namespace SelriFen
 					{
 						// Only the low 16 bits of the HRESULT are sent as the code. For example,
 						// 0x80040654 is sent as 1620.
-						int lRetVal = (int)ex.ErrorCode & 0x0000FFFF;
+						int lRetVal = ex.ErrorCode & 0x0000FFFF;
 						ResponseError(lRetVal.ToString(), ex.Message);						
 					}
 					catch (System.ArgumentException ex)

@@ -65,7 +65,7 @@ namespace SelriFen
 				    {
 					    // Only the low 16 bits of the HRESULT are kept as the error code. For
 					    // example, 0x80040654 gives 1620.
-					    int lRetVal = (int) ex.ErrorCode & 0x0000FFFF;
+					    int lRetVal = ex.ErrorCode & 0x0000FFFF;
 					    ResponseError(lRetVal.ToString(), ex.Message);
 					
 				    }

@@ -42,7 +42,7 @@ namespace SelriFen
 				{
 					// Only the low 16 bits of the HRESULT are sent. For example, 0x80040654
 					// becomes 1620.
-					int lRetVal = (int) ex.ErrorCode & 0x0000FFFF;
+					int lRetVal = ex.ErrorCode & 0x0000FFFF;
 					ResponseError(lRetVal.ToString(), ex.Message);
 					
 				}
