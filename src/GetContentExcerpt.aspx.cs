@@ -30,11 +30,11 @@ namespace SelriFen
 					string strSessionID = GetHashtableStringEx( hashtable, "SessionID" );
 					int iContentID = int.Parse( GetHashtableStringEx( hashtable, "File" ) );
 					string strContentType = GetHashtableAttr( hashtable, "File", "Type" );
-					int uiRawLoc1 = int.Parse( GetHashtableAttr( hashtable, "Loc", "Raw1" ) );
-					int uiRawLoc2 = int.Parse( GetHashtableAttr( hashtable, "Loc", "Raw2" ) );
+					int iRawLoc1 = int.Parse( GetHashtableAttr( hashtable, "Loc", "Raw1" ) );
+					int iRawLoc2 = int.Parse( GetHashtableAttr( hashtable, "Loc", "Raw2" ) );
 					int iRawLoc3 = int.Parse( GetHashtableAttr( hashtable, "Loc", "Raw3" ) );
 					int iRawLoc4 = int.Parse( GetHashtableAttr( hashtable, "Loc", "Raw4" ) );
-					int uiDispLoc = int.Parse( GetHashtableAttr( hashtable, "Loc", "DispLoc" ) );
+					int iDispLoc = int.Parse( GetHashtableAttr( hashtable, "Loc", "DispLoc" ) );
 					int iPreHighlightID = int.Parse( GetHashtableStringEx( hashtable, "AnnotID" ) );
 					bool bLineBreaks = int.Parse( GetHashtableStringEx( hashtable, "LineBreaks" ) ) != 0;
 					bool bOutlineImage = int.Parse( GetHashtableStringEx( hashtable, "Outline" ) ) != 0;
@@ -61,11 +61,11 @@ namespace SelriFen
 						strSessionID, 
 						ref iContentID, 
 						strContentType,
-						ref uiRawLoc1, 
-						ref uiRawLoc2,
+						ref iRawLoc1, 
+						ref iRawLoc2,
 						ref iRawLoc3,
 						ref iRawLoc4,
-						uiDispLoc, 
+						iDispLoc, 
 						iPreHighlightID, 
 						strReportOptionsXML, 
 						bLineBreaks, 
@@ -92,8 +92,8 @@ namespace SelriFen
 					xmlWriter.WriteElementString( "Citation", strCitation );
 					xmlWriter.WriteStartElement("Loc");
 					xmlWriter.WriteAttributeString( "ContentId", iContentID.ToString() );
-					xmlWriter.WriteAttributeString( "Raw1", uiRawLoc1.ToString() );
-					xmlWriter.WriteAttributeString( "Raw2", uiRawLoc2.ToString() );
+					xmlWriter.WriteAttributeString( "Raw1", iRawLoc1.ToString() );
+					xmlWriter.WriteAttributeString( "Raw2", iRawLoc2.ToString() );
 					xmlWriter.WriteAttributeString( "Raw3", iRawLoc3.ToString() );
 					xmlWriter.WriteAttributeString( "Raw4", iRawLoc4.ToString() );
 					xmlWriter.WriteEndElement();

@@ -27,7 +27,7 @@ namespace SelriFen
 				string strOptionsDelimitersXML = "";
 				string strFileType = "";
 
-				int uiFileType = 0;
+				int iFileType = 0;
 				int iFlag = 0;
 				bool UseOutlineImagesFlag = false;
 				bool DoAppend = false;
@@ -46,7 +46,7 @@ namespace SelriFen
 				if ( bContinue ) 
 				{
 					strFileType = GetHashtableString( hashtable, "FileType", out bContinue );
-					bContinue = bContinue && int.TryParse( strFileType, out uiFileType );
+					bContinue = bContinue && int.TryParse( strFileType, out iFileType );
 				}
 				if ( bContinue )
 				{
@@ -96,7 +96,7 @@ namespace SelriFen
 						strReportGuid, 
 						strOptionsFiltersXML, 
 						strOptionsDelimitersXML, 
-						(uint)uiFileType, 
+						(uint)iFileType, 
 						UseOutlineImagesFlag, 
 						DoAppend, 
 						WriteImageAsHex, 

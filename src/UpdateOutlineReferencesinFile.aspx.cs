@@ -35,7 +35,7 @@ namespace SelriFen
                 if (!bResult) strError += " ID";
 				string title = GetHashtableString(hashtable, "title", out bResult);
                 if (!bResult) strError += " title";
-                string natGuid = GetHashtableString(hashtable, "GUID", out bResult);
+                string guid = GetHashtableString(hashtable, "GUID", out bResult);
                 if (!bResult) strError += " GUID";
                 string oldReferenceGuid = GetHashtableString(hashtable, "oldReferenceGuid", out bResult);
                 if (!bResult) strError += " oldReferenceGuid";
@@ -57,7 +57,7 @@ namespace SelriFen
                     int nRetVal;
                     // The manager may change backupDirResult; bkDir answers with its value.
                     string backupDirResult = backupDir;
-					Global.RasMgr.UpdateOutlineReferencesinFile(sSessionID, nID ,title, natGuid, oldReferenceGuid, newReferenceGuid
+					Global.RasMgr.UpdateOutlineReferencesinFile(sSessionID, nID ,title, guid, oldReferenceGuid, newReferenceGuid
                         , nOldReferenceType, nNewReferenceType, ref backupDirResult, out nRetVal);
                     Response.Write("<GetActualContentDirectoryOk>" + nRetVal.ToString() + "</GetActualContentDirectoryOk>" + "<bkDir>" + backupDirResult + "</bkDir>");
 				    }

@@ -30,13 +30,11 @@ namespace SelriFen
 				{
 				    try
 				    {
-                        // Despite the n prefix, the result is a string and is written into the
-                        // response as it is.
-                        string nResult;
+                        string strResult;
 					
-                        Global.RasMgr.UpdateSearchIndex(sSessionID , out nResult);
+                        Global.RasMgr.UpdateSearchIndex(sSessionID , out strResult);
 
-                    Response.Write("<UpdateSearchIndexOK>" + nResult + "</UpdateSearchIndexOK>" );
+                    Response.Write("<UpdateSearchIndexOK>" + strResult + "</UpdateSearchIndexOK>" );
                 }
 				catch (System.Runtime.InteropServices.COMException ex)
 				{
