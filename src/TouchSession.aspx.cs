@@ -16,7 +16,6 @@ namespace SelriFen
 		protected void Page_Load(object sender, System.EventArgs e)
 		{
 			ExpirePageImmediately();
-			string	strXMLDocument;
 			string  strSessionID;
 			bool	bResult;
 
@@ -35,9 +34,7 @@ namespace SelriFen
 					try
 					{
 						Global.RasMgr.TouchSession(strSessionID);
-						// The success element is always written empty.
-						strXMLDocument = "";
-						Response.Write(string.Format( "<TouchSessionOK>{0}</TouchSessionOK>",strXMLDocument));
+						Response.Write("<TouchSessionOK></TouchSessionOK>");
 
 					}
 					catch (System.Runtime.InteropServices.COMException ex)
